@@ -49,8 +49,10 @@ namespace EVVEVAN.Redesign.PsdbService.Service
         /// </summary>
         private void Init()
         {
+            Mapper.Reset();
+            Mapper.Initialize(cfg => {
             // MapableProgramCard
-            Mapper.CreateMap<MapableProgramCard, ProgramEpisode>()
+            cfg.CreateMap<MapableProgramCard, ProgramEpisode>()
                 .ForMember(a => a.Title, b => b.MapFrom(c => c.Title))
                 .ForMember(a => a.Description, b => b.MapFrom(c => c.Description))
                 .ForMember(a => a.Slug, b => b.MapFrom(c => c.Slug))
@@ -68,7 +70,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
                 .ForMember(a => a.ChannelName, b => b.MapFrom(c => MapChannelName(c)));
 
             // Mapping programcard to MapableProgramCard
-            Mapper.CreateMap<ProgramCard, MapableProgramCard>()
+            cfg.CreateMap<ProgramCard, MapableProgramCard>()
                 .ForMember(a => a.Title, b => b.MapFrom(c => c.Title))
                 .ForMember(a => a.Description, b => b.MapFrom(c => c.Description))
                 .ForMember(a => a.Slug, b => b.MapFrom(c => c.Slug))
@@ -80,7 +82,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
                 .ForMember(a => a.Broadcasts, b => b.MapFrom(c => c.Broadcasts));
 
             // Mapping programcard to ProgramEpisode
-            Mapper.CreateMap<ProgramCard, ProgramEpisode>()
+            cfg.CreateMap<ProgramCard, ProgramEpisode>()
                 .ForMember(a => a.Title, b => b.MapFrom(c => c.Title))
                 .ForMember(a => a.Description, b => b.MapFrom(c => c.Description))
                 .ForMember(a => a.Slug, b => b.MapFrom(c => c.Slug))
@@ -90,13 +92,14 @@ namespace EVVEVAN.Redesign.PsdbService.Service
                 .ForMember(a => a.BroadcastTime, b => b.MapFrom(c => c.PrimaryBroadcastStartTime));
 
             // Mapping bundle to programserie
-            Mapper.CreateMap<Bundle, ProgramSeries>()
+            cfg.CreateMap<Bundle, ProgramSeries>()
                 .ForMember(a => a.Title, b => b.MapFrom(c => c.Title))
                 .ForMember(a => a.Urn, b => b.MapFrom(c => c.Urn))
                 .ForMember(a => a.Slug, b => b.MapFrom(c => c.Slug))
                 .ForMember(a => a.SiteUrl, b => b.MapFrom(c => c.SiteUrl))
                 .ForMember(a => a.SeriesImageUrl, b => b.MapFrom(c => c.Assets.FirstOrDefault(asset =>
                                                             asset.Kind == "Image").Uri));
+            });
         }
 
         /// <summary>
@@ -270,7 +273,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
         /// <summary>
         /// Input is grouped by Position. A position with exactly one configuration always takes
         /// part. A position with several configurations uses the one whose Start and End enclose
-        /// the current time, or else the one without dates. A position with several configurations
+        /// date, or else the one without dates. A position with several configurations
         /// where none has both dates contributes nothing.
         /// </summary>
         public List<ProgramEpisode> GetLatestEpisodeInProgramSeriesForTv(DateTime date, string configurationFileName)
@@ -289,10 +292,10 @@ namespace EVVEVAN.Redesign.PsdbService.Service
                 }
                 else if (configurations.Any() && configurations.Any(c => c.Start.HasValue && c.End.HasValue))
                 {
-                    // Both bounds are exclusive. A configuration starting exactly now is not
+                    // Both bounds are exclusive. A configuration starting exactly at date is not
                     // chosen.
                     uniqueMediaConfigurations.Add(configurations.FirstOrDefault(
-                                                      c => (DateTime.Now > c.Start && DateTime.Now < c.End))
+                                                      c => (date > c.Start && date < c.End))
                                                   ?? configurations.FirstOrDefault(c => !c.Start.HasValue && !c.End.HasValue));
                 }
             }
@@ -300,7 +303,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
             var bundleBag = new ConcurrentBag<Bundle>();
             // Bundles are looked up in parallel, so the bag holds them in no particular order.
             // They are matched back to configurations by slug below.
-            Parallel.ForEach(uniqueMediaConfigurations, n => bundleBag.Add(_psdbRepository.GetBundleFromSlug(n.Slug, true, ChannelType.TV).FirstOrDefault()));
+            Parallel.ForEach(uniqueMediaConfigurations, n => bundleBag.Add(_psdbRepository.GetBundleFromSlug(n.Slug, true, ChannelType.Tv).FirstOrDefault()));
             
             var bundles = bundleBag.ToList();
 
@@ -319,13 +322,13 @@ namespace EVVEVAN.Redesign.PsdbService.Service
                                                                 if (bundle == null)
                                                                     return;
 
-                                                                // A title filter searches cards of the last 72 hours
-                                                                // by series slug and title. Without one, every card
+                                                                // A title filter searches cards of the 72 hours before
+                                                                // date by series slug and title. Without one, every card
                                                                 // with published video assets related to the bundle
                                                                 // is used.
                                                                 if (!string.IsNullOrEmpty(m.FilterTitle))
                                                                 {
-                                                                    programCards = _psdbRepository.GetProgramCardsBySlugAndTitle(ResourceType.AudioResource, bundle.Slug, m.FilterTitle, DateTime.Now.AddHours(-72), DateTime.Now).ToList();
+                                                                    programCards = _psdbRepository.GetProgramCardsBySlugAndTitle(ResourceType.AudioResource, bundle.Slug, m.FilterTitle, date.AddHours(-72), date).ToList();
                                                                 }
                                                                 else
                                                                 {
@@ -629,7 +632,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
 
         public List<string> GetProgamCardsByBundleSlug(string bundleSlug, int? limit, int? offset)
         {
-            var programCards = _psdbRepository.GetProgramCardByBundleSlug(bundleSlug).Select(a => a.Slug);
+            var programCards = _psdbRepository.GetProgramCardByBundleSlug(bundleSlug, limit, offset).Select(a => a.Slug);
 
             return programCards.ToList();
         }

@@ -6,7 +6,7 @@ using EVVEVAN.Redesign.PsdbService.Service.Model;
 
 namespace EVVEVAN.Redesign.PsdbService.Service.Helpers
 {
-	public class EnumHelpers
+	public static class EnumHelpers
 	{
 		 /// <summary>
 		 /// Returns the DescriptionAttribute text of an enum member, or an empty string when the
@@ -62,7 +62,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service.Helpers
 		/// <summary>
 		/// Only AudioResource maps to Radio; every other asset type is treated as Tv.
 		/// </summary>
-		public static ChannelType AssetTypeToChannelType(AssetType assetType)
+		public static ChannelType AssetTypeToChannelType(this AssetType assetType)
 		{
 			if(assetType == AssetType.AudioResource)
 				return ChannelType.Radio;
