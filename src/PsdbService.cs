@@ -193,7 +193,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
             if (string.IsNullOrWhiteSpace(genre))
                 throw new ArgumentNullException("genre", "genre cannot be null or empty!");
 
-            var programCards = _psdbRepository.GetProgramCardsByGenre(genre, ResourceType.AudioResource, limit);
+            var programCards = _psdbRepository.GetProgramCardsByGenre(genre, mediaType == AssetType.AudioResource ? ResourceType.AudioResource : ResourceType.VideoResource, limit);
             // Results are produced lazily with yield. Repository calls for each episode happen
             // only as the caller enumerates.
             foreach (var programCard in programCards)
@@ -207,14 +207,15 @@ namespace EVVEVAN.Redesign.PsdbService.Service
                 var episode = Mapper.Map<ProgramEpisode>(mapableProgramCard);
                 if (episode != null)
                 {
-                    // Only the first "MemberOf" relation supplies the series. Episodes without one
-                    // keep the slug and urn taken from their Series relation, or empty strings.
+                    // Only the first "MemberOf" relation supplies the series. Episodes without one,
+                    // or whose bundle was removed, keep the slug and urn taken from their Series
+                    // relation, or empty strings.
                     var relation = programCard.Relations.FirstOrDefault(r => r.Kind == "MemberOf");
-                    if (relation != null)
+                    // The bundle is fetched even when the episode already has an image,
+                    // because its slug and urn always replace the series fields.
+                    var bundle = relation != null ? _psdbRepository.GetBundleFromBundleUrn(relation.Urn) : null;
+                    if (bundle != null)
                     {
-                        // The bundle is fetched even when the episode already has an image,
-                        // because its slug and urn always replace the series fields.
-                        var bundle = _psdbRepository.GetBundleFromBundleUrn(relation.Urn);
                         if (string.IsNullOrEmpty(episode.ImageUrl))
                         {
                             episode.ImageUrl = bundle.Assets == null || bundle.Assets.FirstOrDefault(
@@ -274,7 +275,8 @@ namespace EVVEVAN.Redesign.PsdbService.Service
         /// Input is grouped by Position. A position with exactly one configuration always takes
         /// part. A position with several configurations uses the one whose Start and End enclose
         /// date, or else the one without dates. A position with several configurations
-        /// where none has both dates contributes nothing.
+        /// where none has both dates, or where none encloses date and none is undated,
+        /// contributes nothing.
         /// </summary>
         public List<ProgramEpisode> GetLatestEpisodeInProgramSeriesForTv(DateTime date, string configurationFileName)
         {
@@ -299,6 +301,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
                                                   ?? configurations.FirstOrDefault(c => !c.Start.HasValue && !c.End.HasValue));
                 }
             }
+            uniqueMediaConfigurations.RemoveAll(item => item == null);
 
             var bundleBag = new ConcurrentBag<Bundle>();
             // Bundles are looked up in parallel, so the bag holds them in no particular order.
@@ -328,7 +331,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
                                                                 // is used.
                                                                 if (!string.IsNullOrEmpty(m.FilterTitle))
                                                                 {
-                                                                    programCards = _psdbRepository.GetProgramCardsBySlugAndTitle(ResourceType.AudioResource, bundle.Slug, m.FilterTitle, date.AddHours(-72), date).ToList();
+                                                                    programCards = _psdbRepository.GetProgramCardsBySlugAndTitle(ResourceType.Video, bundle.Slug, m.FilterTitle, date.AddHours(-72), date).ToList();
                                                                 }
                                                                 else
                                                                 {
@@ -437,6 +440,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
 
                 // Only the card whose first broadcast was announced latest is used per series.
                 var programCard = programCardsWithBroadcast.OrderByDescending(p => p.Broadcasts.First().AnnouncedStartTime).FirstOrDefault();
+                if (programCard == null) return;
 
                 var mapableProgramCard = Mapper.Map<MapableProgramCard>(programCard);
                 mapableProgramCard.Kind = assetType.ToString("G");

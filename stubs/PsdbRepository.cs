@@ -1,6 +1,7 @@
 // Stand-in for the maker's PSDB repository: an in-memory programme database that its caller fills
-// with bundles, program cards and named radio local-news configurations. The ResourceType and bool
-// arguments select nothing here; the method names say what selects.
+// with bundles, program cards and named radio local-news configurations. The bool arguments select
+// nothing here, nor does the ResourceType but in the genre and slug-and-title queries, where it
+// picks the cards' asset kind; the method names say what else selects.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace EVVEVAN.Common.LinqToMU.Models
 
         public IEnumerable<ProgramCard> GetProgramCardsByGenre(string genre, ResourceType resourceType, int limit)
         {
-            return Newest(ProgramCards.Where(c => c.Genre == genre)).Take(limit);
+            return Newest(ProgramCards.Where(c => c.Genre == genre && HasAsset(c, resourceType.ToString()))).Take(limit);
         }
 
         public Bundle GetBundleFromBundleUrn(string bundleUrn)
@@ -43,7 +44,7 @@ namespace EVVEVAN.Common.LinqToMU.Models
 
         public IEnumerable<ProgramCard> GetProgramCardsBySlugAndTitle(ResourceType resourceType, string slug, string title, DateTime from, DateTime to)
         {
-            return RelatedTo(slug).Where(c => c.Title != null && c.Title.Contains(title) && BroadcastBetween(c, null, from, to));
+            return RelatedTo(slug).Where(c => HasAsset(c, resourceType.ToString()) && c.Title != null && c.Title.Contains(title) && BroadcastBetween(c, null, from, to));
         }
 
         public IEnumerable<ProgramCard> GetProgramCardsByRelationAndPublishedAssets(string assetKind, string relationUrn)

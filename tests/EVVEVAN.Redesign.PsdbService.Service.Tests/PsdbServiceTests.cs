@@ -58,6 +58,8 @@ namespace EVVEVAN.Redesign.PsdbService.Service.Tests
             AddCard("own-image", "talk", "AudioResource", P1, Date.AddHours(-1), "/img/own").Genre = "debate";
             AddCard("no-image", "talk", "AudioResource", P1, Date.AddHours(-2)).Genre = "debate";
             AddCard("other-genre", "talk", "AudioResource", P1, Date).Genre = "music";
+            AddCard("tv-debate", "tv-talk", "VideoResource", Tv1, Date).Genre = "debate";
+            AddCard("orphan", "removed", "AudioResource", P1, Date).Genre = "orphaned";
 
             var episodes = _service.GetLatestEpisodeByGenre("debate", AssetType.AudioResource, 10).ToList();
 
@@ -68,6 +70,9 @@ namespace EVVEVAN.Redesign.PsdbService.Service.Tests
             Assert.All(episodes, e => Assert.Equal("urn:talk", e.ProgramSeriesUrn));
             Assert.Equal("/media/own-image", episodes[0].ResourceHandlerUri);
             Assert.Throws<ArgumentNullException>(() => _service.GetLatestEpisodeByGenre(" ", AssetType.AudioResource, 10).ToList());
+            var video = _service.GetLatestEpisodeByGenre("debate", AssetType.VideoResource, 10).Single();
+            Assert.Equal(new object[] { "tv-debate", MediaType.Tv }, new object[] { video.Slug, video.MediaType });
+            Assert.Equal("removed", _service.GetLatestEpisodeByGenre("orphaned", AssetType.AudioResource, 10).Single().ProgramSeriesSlug);
         }
 
         [Fact]
@@ -95,16 +100,30 @@ namespace EVVEVAN.Redesign.PsdbService.Service.Tests
         }
 
         [Fact]
-        public void DatedTvFrontFiltersByTitleWithinTheSeventyTwoHoursBeforeItsDate()
+        public void DatedTvFrontTakesItsConfigurationsAndTitleFilteredVideoCardsByItsDate()
         {
             AddSeries("news", ChannelType.Tv, "/img/news");
+            AddSeries("sport", ChannelType.Tv, "/img/sport");
             AddCard("evening-inside", "news", "VideoResource", Tv1, Date.AddHours(-70)).Title = "Evening news";
+            AddCard("evening-radio", "news", "AudioResource", P1, Date.AddHours(-2)).Title = "Evening news";
+            AddCard("sport", "sport", "VideoResource", Tv1, Date);
             AddCard("evening-after", "news", "VideoResource", Tv1, Date.AddHours(1)).Title = "Evening news";
             AddCard("morning", "news", "VideoResource", Tv1, Date.AddHours(-1)).Title = "Morning news";
             var path = WriteConfiguration("<Configuration position=\"1\"><Slug>news</Slug><FilterTitle>Evening</FilterTitle></Configuration>");
 
             Assert.Equal("evening-inside", _service.GetLatestEpisodeInProgramSeriesForTv(Date, path).Single().Slug);
             Assert.Empty(_service.GetLatestEpisodeInProgramSeriesForTv(Date.AddHours(-80), path));
+
+            // Position 1 has a configuration for today and one for tomorrow, and none undated.
+            var today = DateTime.Today.DayOfWeek;
+            var tomorrow = DateTime.Today.AddDays(1).DayOfWeek;
+            path = WriteConfiguration(
+                "<Configuration position=\"1\" startDay=\"" + today + "\" startTime=\"00:00\" endDay=\"" + today + "\" endTime=\"23:00\"><Slug>news</Slug></Configuration>" +
+                "<Configuration position=\"1\" startDay=\"" + tomorrow + "\" startTime=\"00:00\" endDay=\"" + tomorrow + "\" endTime=\"23:00\"><Slug>sport</Slug></Configuration>" +
+                "<Configuration position=\"2\"><Slug>news</Slug></Configuration>");
+
+            Assert.Equal(new[] { "sport", "news" }, _service.GetLatestEpisodeInProgramSeriesForTv(DateTime.Today.AddDays(1).AddHours(12), path).Select(e => e.ProgramSeriesSlug));
+            Assert.Equal(new[] { 2 }, _service.GetLatestEpisodeInProgramSeriesForTv(DateTime.Today.AddDays(3).AddHours(12), path).Select(e => e.Position));
         }
 
         [Fact]
@@ -123,7 +142,9 @@ namespace EVVEVAN.Redesign.PsdbService.Service.Tests
             AddCard("a-old", "a", "VideoResource", Tv1, Date.AddHours(-5), "/img/a-old");
             AddCard("a-new", "a", "VideoResource", Tv1, Date.AddHours(-3), "/img/a-new");
             AddCard("b-only", "b", "VideoResource", Tv1, Date.AddHours(-1));
-            var slugs = new List<string> { "a", "b", "gone" };
+            AddSeries("c", ChannelType.Tv, "/img/c");
+            AddCard("c-unbroadcast", "c", "VideoResource", Tv1, Date).Broadcasts.Clear();
+            var slugs = new List<string> { "a", "b", "c", "gone" };
 
             var fromBundle = _service.GetLatestEpisodeInProgramSeries(slugs, AssetType.VideoResource, TitleFrom.Bundle);
             var fromCard = _service.GetLatestEpisodeInProgramSeries(slugs, AssetType.VideoResource, TitleFrom.ProgramCard);
