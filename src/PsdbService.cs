@@ -646,10 +646,10 @@ namespace EVVEVAN.Redesign.PsdbService.Service
         {
             var imgurl = string.Empty;
             // A missing bundle gives an empty string, and so does a bundle without an image asset.
-            var bandle = _psdbRepository.GetBundleFromBundleUrn(seriesUrn);
-            if (bandle != null)
+            var bundle = _psdbRepository.GetBundleFromBundleUrn(seriesUrn);
+            if (bundle != null)
             {
-                var image = bandle.Assets.FirstOrDefault(x => EnumHelpers.ParseAssetType(x.Kind) == AssetType.Image);
+                var image = bundle.Assets.FirstOrDefault(x => EnumHelpers.ParseAssetType(x.Kind) == AssetType.Image);
                 imgurl = image != null ? image.Uri : string.Empty;
             }
 
