@@ -15,7 +15,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service.Model
 		private string _slug;
 		private string _alternateTitle;
 		private string _filterTitle;
-		private List<DateTime> _announcedBroadcastTimes;
+		private List<DateTime> _announcedBroadcastRange;
 
 		public MediaConfiguration()
 		{
@@ -65,8 +65,8 @@ namespace EVVEVAN.Redesign.PsdbService.Service.Model
 		/// </summary>
 		public List<DateTime> AnnouncedBroadcastRange
 		{
-			get { return _announcedBroadcastTimes; }
-			set { _announcedBroadcastTimes = value; } 
+			get { return _announcedBroadcastRange; }
+			set { _announcedBroadcastRange = value; } 
 		}
 	}
 }
