@@ -319,7 +319,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
             var videoNewsItems = new ConcurrentBag<ProgramEpisode>();
             Parallel.ForEach(uniqueMediaConfigurations, m =>
                                                             {
-                                                                var programCards = new List<ProgramCard>();
+                                                                List<ProgramCard> programCards;
                                                                 var bundle = bundles.FirstOrDefault(c => c.Slug == m.Slug);
 
                                                                 if (bundle == null)
@@ -350,7 +350,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
                                                                 // between the two bounds, both inclusive, is taken.
                                                                 // For example, 06:00 to 09:00 matches 07:30 on any
                                                                 // date.
-                                                                var programCard = !(m.AnnouncedBroadcastRange != null)
+                                                                var programCard = m.AnnouncedBroadcastRange == null
                                                                                       ? broadcastsProgramCards.OrderByDescending(
                                                                                           p => p.Broadcasts.First().
                                                                                                    AnnouncedStartTime).
@@ -451,7 +451,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
 
                 if (string.IsNullOrEmpty(videoNews.ImageUrl))
                 {
-                    // User Bundle Image
+                    // Use Bundle Image
                     videoNews.ImageUrl = b.Assets == null || b.Assets.FirstOrDefault(
                                              a => EnumHelpers.ParseAssetType(a.Kind) == AssetType.Image) ==
                                          null
@@ -605,7 +605,7 @@ namespace EVVEVAN.Redesign.PsdbService.Service
 
                     var mapableProgramCard = Mapper.Map<MapableProgramCard>(programCard);
                     mapableProgramCard.Kind = AssetType.AudioResource.ToString("G");
-                    ((ProgramCard)mapableProgramCard).PrimaryChannel = c.PrimaryChannel;
+                    mapableProgramCard.PrimaryChannel = c.PrimaryChannel;
 
                     var radioNews = Mapper.Map<ProgramEpisode>(mapableProgramCard);
 
@@ -661,10 +661,9 @@ namespace EVVEVAN.Redesign.PsdbService.Service
             if (programData == null)
                 throw new ArgumentNullException("programData", "ProgramData cannot be null");
 
-            var mediaType = MediaType.Tv;
             // Only a media type string equal to "AudioResource" gives Radio. Anything else,
             // including null, gives Tv.
-            mediaType = programData.MediaType == ResourceType.AudioResource.ToString() ? MediaType.Radio : MediaType.Tv;
+            var mediaType = programData.MediaType == ResourceType.AudioResource.ToString() ? MediaType.Radio : MediaType.Tv;
 
             var programEpisode = new ProgramEpisode
             {
